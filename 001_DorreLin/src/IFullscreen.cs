@@ -1,0 +1,11 @@
+namespace DorreLin
+{
+    /// <summary>
+    /// Platform hook to enter or leave fullscreen.
+    /// </summary>
+    public interface IFullscreen
+    {
+        void ActivateFullscreen();
+        void DeactivateFullscreen();
+    }
+}

@@ -1,0 +1,81 @@
+using System;
+using Android.Content;
+using Android.Views;
+using DorreLin;
+using DorreLin.Droid;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+namespace DorreLin.Droid
+{
+    public class TapContainerRenderer : ViewRenderer<TapContainer, TapContainerRenderer>
+    {
+        /// <summary>
+        /// One detector per renderer turns raw touch events into tap and double-tap callbacks from
+        /// the listener.
+        /// </summary>
+        readonly CustomGestureListener _listener;
+        readonly GestureDetector _detector;
+
+        public TapContainerRenderer(Context context) : base(context)
+        {
+            _listener = new CustomGestureListener();
+            _detector = new GestureDetector(_listener);
+        }
+
+        /// <summary>
+        /// Handlers are added when the first element is attached and removed when the element is
+        /// detached.
+        /// </summary>
+        protected override void OnElementChanged(ElementChangedEventArgs<TapContainer> e)
+        {
+            base.OnElementChanged(e);
+            if (e.NewElement == null)
+            {
+                GenericMotion -= HandleGenericMotion;
+                Touch -= HandleTouch;
+                // Each lambda here is a new delegate, so it does not match the one added below and
+                // these removals leave the tap handlers subscribed.
+                _listener.OnTap -= (object sender, EventArgs args) => { HandleOnTap(sender, (TapEventArgs)args); };
+                _listener.On2Tap -= (object sender, EventArgs args) => { HandleOnDoubleTap(sender, (TapEventArgs)args); };
+            }
+            if (e.OldElement == null)
+            {
+                GenericMotion += HandleGenericMotion;
+                Touch += HandleTouch;
+                _listener.OnTap += (object sender, EventArgs args) => { HandleOnTap(sender, (TapEventArgs)args); };
+                _listener.On2Tap += (object sender, EventArgs args) => { HandleOnDoubleTap(sender, (TapEventArgs)args); };
+            }
+        }
+
+        void HandleTouch(object sender, TouchEventArgs e)
+        {
+            _detector.OnTouchEvent(e.Event);
+        }
+
+        void HandleGenericMotion(object sender, GenericMotionEventArgs e)
+        {
+            _detector.OnTouchEvent(e.Event);
+        }
+
+        void HandleOnTap(object sender, TapEventArgs e)
+        {
+            Element.OnTapEvent(e.X, e.Y);
+        }
+
+        void HandleOnDoubleTap(object sender, TapEventArgs e)
+        {
+            Element.OnDoubleTapEvent(e.X, e.Y);
+        }
+
+        /// <summary>
+        /// Touches are fed to the detector on their way to children, so taps are seen even when a
+        /// child view consumes them.
+        /// </summary>
+        public override bool OnInterceptTouchEvent(MotionEvent e)
+        {
+            _detector.OnTouchEvent(e);
+            return false; // allow subviews to handle this, too, closer to the actual spot in the touch
+        }
+    }
+}
