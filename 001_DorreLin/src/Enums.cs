@@ -26,4 +26,19 @@ namespace DorreLin
         MANU_MODE_INT = 2,
         SETUP_MODE = 3
     }
+
+    public enum LocalSpotTemp
+    {
+        Remote = 0
+    }
+
+    public enum Usage
+    {
+        Off = 0
+    }
+
+    public enum BBState
+    {
+        Off = 0
+    }
 }

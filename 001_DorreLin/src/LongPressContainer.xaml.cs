@@ -26,6 +26,14 @@ namespace DorreLin
                 imageWidth = e.ImageInformation.OriginalWidth;
             };
             IsManuMode = false;
+
+            BasePage.AddGestures(this, () => BasePage, true);
+            var pan = new PanGestureRecognizer();
+            pan.PanUpdated += (sender, e) => OnDragUpdated(e);
+            GestureRecognizers.Add(pan);
+            var tap = new TapGestureRecognizer();
+            tap.Tapped += (sender, e) => OnTapEvent();
+            GestureRecognizers.Add(tap);
         }
 
         public async void ShowArrowGrid(bool delayedVersion=true)

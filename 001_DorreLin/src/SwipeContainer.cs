@@ -9,6 +9,7 @@ namespace DorreLin
 
 		public SwipeContainer()
 		{
+			BasePage.AddGestures(this, () => BasePage, true);
 		}
 
         /// <summary>

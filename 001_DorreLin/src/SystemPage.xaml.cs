@@ -191,7 +191,7 @@ namespace DorreLin
             if (LoginViewModel.Userlevel == 1 && 
                 SystemViewModel.Lines[SystemViewModel.CurrentLine].LineData.AlarmStateSumLine == AlarmState.MainAlarm)
             {
-                if (await DisplayAlert(Resources.StringResources.DorreLin_Message_Quit_Title, Resources.StringResources.DorreLin_Message_Quit_Text_All, Resources.StringResources.DorreLin_Message_Yes, Resources.StringResources.DorreLin_Message_No))
+                if (await DisplayAlert(DorreLin.Resources.StringResources.DorreLin_Message_Quit_Title, DorreLin.Resources.StringResources.DorreLin_Message_Quit_Text_All, DorreLin.Resources.StringResources.DorreLin_Message_Yes, DorreLin.Resources.StringResources.DorreLin_Message_No))
                 {
                     foreach (var LineData in SystemViewModel.Lines)
                     {
@@ -221,37 +221,37 @@ namespace DorreLin
         {
             // Without an Ok connection the system label shows the connection error instead of any
             // state.
-            if (SystemViewModel.ConnectionState == ErrorState.Ok)
+            if (SystemViewModel.ConnectionState == ErrorState.OK)
             {
                 Color color = (Color)App.Current.Resources["okColor"];
-                string statusText = Resources.StringResources.DorreLin_Label_System + ": ";
+                string statusText = DorreLin.Resources.StringResources.DorreLin_Label_System + ": ";
 
                 // system status error ?
                 if (SystemViewModel.ErrorStateSumSystem == ErrorState.Error)
                 {
                     color = (Color)App.Current.Resources["errorColor"];
-                    statusText += Resources.StringResources.DorreLin_Status_Error;
+                    statusText += DorreLin.Resources.StringResources.DorreLin_Status_Error;
                 }
                 // system status ok, but operation Mode not Standard ?
                 else if (SystemViewModel.OperationMode == Mode.SETUP_MODE)
                 {
                     color = (Color)App.Current.Resources["errorColor"];
-                    statusText += Resources.StringResources.DorreLin_Mode_Setup;
+                    statusText += DorreLin.Resources.StringResources.DorreLin_Mode_Setup;
                 }
                 else if (SystemViewModel.OperationMode == Mode.MANU_MODE_INT)
                 {
                     color = (Color)App.Current.Resources["errorColor"];
-                    statusText += Resources.StringResources.DorreLin_Mode_Manu_Int;
+                    statusText += DorreLin.Resources.StringResources.DorreLin_Mode_Manu_Int;
                 }
                 else if (SystemViewModel.OperationMode == Mode.MANU_MODE_EXT)
                 {
                     color = (Color)App.Current.Resources["errorColor"];
-                    statusText += Resources.StringResources.DorreLin_Mode_Manu_Ext;
+                    statusText += DorreLin.Resources.StringResources.DorreLin_Mode_Manu_Ext;
                 }
                 else
                 {
                     // all green, no alerts
-                    statusText += Resources.StringResources.DorreLin_Status_OK;
+                    statusText += DorreLin.Resources.StringResources.DorreLin_Status_OK;
                 }
 
                 systemStatusLabel.SetLabelText(statusText);
@@ -259,7 +259,7 @@ namespace DorreLin
             }
             else
             {
-                systemStatusLabel.SetLabelText(Resources.StringResources.DorreLin_ConnectionStatus_Error);
+                systemStatusLabel.SetLabelText(DorreLin.Resources.StringResources.DorreLin_ConnectionStatus_Error);
                 systemStatusLabel.SetFrameColor((Color)App.Current.Resources["errorColor"]);
             }
         }
@@ -275,15 +275,15 @@ namespace DorreLin
             switch (SystemViewModel.AlarmStateSumSystem)
             {
                 case AlarmState.PreAlarm:
-                    alarmText = Resources.StringResources.DorreLin_Status_PreAlarm;
+                    alarmText = DorreLin.Resources.StringResources.DorreLin_Status_PreAlarm;
                     alarmColor = (Color)App.Current.Resources["preAlarmColor"];
                     break;
                 case AlarmState.MainAlarm:
-                    alarmText = Resources.StringResources.DorreLin_Status_MainAlarm;
+                    alarmText = DorreLin.Resources.StringResources.DorreLin_Status_MainAlarm;
                     alarmColor = (Color)App.Current.Resources["mainAlarmColor"];
                     break;
                 default:
-                    alarmText = Resources.StringResources.DorreLin_Status_NoAlarm;
+                    alarmText = DorreLin.Resources.StringResources.DorreLin_Status_NoAlarm;
                     alarmColor = (Color)App.Current.Resources["noAlarmColor"];
                     break;
             }
@@ -306,7 +306,7 @@ namespace DorreLin
                     if (LineData.ConnectionState == ErrorState.Error || !SystemViewModel.Lines[i].Connected)
                     {
                         overviewImage.FrameColor = (Color)App.Current.Resources["errorColor"];
-                        overviewImage.Text = Resources.StringResources.DorreLin_ConnectionStatus_Error;
+                        overviewImage.Text = DorreLin.Resources.StringResources.DorreLin_ConnectionStatus_Error;
                     }
                     i++;
                     continue;
@@ -460,7 +460,7 @@ namespace DorreLin
                 activityIndicatorFrame.IsVisible = false;
                 // The dialog text is read from the view model when the message arrives. Fullscreen
                 // is reactivated after the dialog closes.
-                await DisplayAlert(Resources.StringResources.DorreLin_Status_Error, SystemViewModel.GetStatusInfoString(), "OK");
+                await DisplayAlert(DorreLin.Resources.StringResources.DorreLin_Status_Error, SystemViewModel.GetStatusInfoString(), "OK");
                 DependencyService.Get<IFullscreen>().ActivateFullscreen();
                 return;
             });

@@ -29,6 +29,8 @@ namespace DorreLin
 
         public TapContainer()
         {
+            // Taps and double taps come from the platform renderer with their position.
+            BasePage.AddGestures(this, () => BasePage, false);
         }
 
         /// <summary>

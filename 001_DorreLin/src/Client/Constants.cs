@@ -6,7 +6,7 @@ namespace DorreLin.Client
     /// Shared numeric codes and sizes for the protocol with the server; changing a value here
     /// changes what is sent on the wire, so both sides must agree.
     /// </summary>
-    public static class Constants
+    public static class Commands
     {
         // ***********************  Client Socket Configuration ***********************
         public const uint DORRELIN_SOCKET_SENDTIMEOUTMILLISECONDS = 15000;

@@ -10,7 +10,7 @@ namespace DorreLin.Client
 		/// Every flag and alarm starts as OK, so a status that has never received SetData reports
 		/// no alarm and no error.
 		/// </summary>
-		private byte bSystemAlarm = (byte)AlarmState.Ok;
+		private byte bSystemAlarm = (byte)AlarmState.NoAlarm;
 		// application is available
 		public bool bAppSteuerung_OK = true;
 		public bool bAppBedienpult_OK = true;
@@ -43,7 +43,7 @@ namespace DorreLin.Client
 		// mode is locked by this client or other client
 		private byte bModeFromThisClient = 0;
 		// aggregated alarm caused by 'Max', 'SpotTemp' and 'Trend' and Twatch
-		private byte bLineSumAlarm = (byte)AlarmState.Ok;
+		private byte bLineSumAlarm = (byte)AlarmState.NoAlarm;
 		private byte[] bLineReserve = new Byte[1];
 		public bool bVisualCamera_OK = true;
 		// external status string for displaying in view
@@ -57,19 +57,19 @@ namespace DorreLin.Client
 		// scale maximum
 		private float fScalMax = 0;
 		// operation mode take values from 'eMode'
-		private byte bLineMode = (byte)Mode.Automatic;
+		private byte bLineMode = (byte)Mode.AUTO_MODE;
 		// actual sectoor index
 		public byte bActSectIdx = 0;
 		// maximum alarm
-		private byte bMaxAlarm = (byte)AlarmState.Ok;
+		private byte bMaxAlarm = (byte)AlarmState.NoAlarm;
 		// maximum temperature value
 		private float fActMax = 0;
 		// alarm in trend
-		private byte bTrendAlarm = (byte)AlarmState.Ok;
+		private byte bTrendAlarm = (byte)AlarmState.NoAlarm;
 		// actual trend value
 		private float fActTrend = 0;
 		// spot alarm status take values from 'eAlarmKassenK'
-		private byte bSpotAlarm = (byte)AlarmState.Ok;
+		private byte bSpotAlarm = (byte)AlarmState.NoAlarm;
 		// local spot temperature 1 take values from 'eLocalSpotTemp' insted of remote setting in PASW_FDS1
 		private byte bSpotC1 = (byte)LocalSpotTemp.Remote;
 		// local spot temperature 2 take values from 'eLocalSpotTemp' insted of remote setting in PASW_FDS1
@@ -217,7 +217,7 @@ namespace DorreLin.Client
 			string newString = System.Text.Encoding.UTF8.GetString(szStatusFmtStr, 0, szStatusFmtStr.Length).TrimEnd('\0') +
 				((App)Application.Current).AppData.StatusStringLookup.GetStatusString((int)uStatusFmtID);
 			// The remaining time is appended only in manual mode.
-			if (bLineMode == (byte)Mode.Manu) newString += GetRemainingManuTimeStr();
+			if (bLineMode == (byte)Mode.MANU_MODE_INT) newString += GetRemainingManuTimeStr();
 			return newString;
 		}
 
