@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("DorreLin")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+5683cff583540c70c0c9af65adba194378f13cf2")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+66775dca5d93098670dac945b2cde0515a284588")]
 [assembly: System.Reflection.AssemblyProductAttribute("DorreLin")]
 [assembly: System.Reflection.AssemblyTitleAttribute("DorreLin")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]
