@@ -112,6 +112,7 @@ namespace DorreLin
 		public string FrameStyleId {
 			set {
 				this.frame.StyleId = value;
+				this.name.StyleId = value;
 			}
 		}
 	}

@@ -67,6 +67,7 @@ namespace DorreLin
             notificationIcon.BindingContext = ((App)Application.Current).AppData.NotificationViewModel;
 
             imageMap.BasePage = this;
+            BasePage.AddGestures(lineOverview, () => this, false);
 
             // Polls every 500 ms and never stops, because the callback always returns true. Work
             // is marshalled to the main thread because it touches views.
@@ -149,7 +150,7 @@ namespace DorreLin
 
         public void OnOverviewImageTapped(object sender, EventArgs args)
         {
-            var overviewImage = (Frame)sender;
+            var overviewImage = (View)sender;
 
             SystemViewModel.RotateLines = false;
 

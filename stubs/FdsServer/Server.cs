@@ -280,7 +280,7 @@ namespace FdsServer
                     }
                     LastMapCompression = payload[0];
                     LastMapNumber = payload[1];
-                    return Image("map" + payload[1], 640, 480, 40, 40, (byte)(80 * payload[1]), payload[1] + 1);
+                    return Image("map" + payload[1], 608 + 32 * payload[1], 480, 40, 40, (byte)(80 * payload[1]), payload[1] + 1);
                 default:
                     replyCode = -10;
                     return new byte[0];

@@ -404,7 +404,8 @@ namespace DorreLin.Host
             Element element = Find(target);
             if (element == null)
                 return "nothing to tap: " + target;
-            for (Element e = element; e != null && !(e is Page); e = e.Parent)
+            // The tap reaches the control, a part of it that takes taps, or what holds it.
+            foreach (Element e in new[] { element }.Concat(Visible(element).Skip(1).OfType<Frame>()).Concat(Ancestors(element)))
             {
                 if (taps == 1 && e is Button button)
                 {
@@ -424,6 +425,12 @@ namespace DorreLin.Host
                 }
             }
             return "not tappable: " + target;
+        }
+
+        static IEnumerable<Element> Ancestors(Element element)
+        {
+            for (Element e = element.Parent; e != null && !(e is Page); e = e.Parent)
+                yield return e;
         }
 
         string Type(string target, string text)
