@@ -26,7 +26,7 @@ namespace DorreLin {
 			BindingContext = LineViewModel;
 			grid.BindingContext = LineViewModel;
 			imageMap.BindingContext = SystemViewModel;
-			lineNavigationLabel.BindingContext = SystemViewModel;
+			lineNavigationLabel.BindingContext = LineViewModel;
 			notificationIcon.BindingContext = ((App)Application.Current).AppData.NotificationViewModel;
 
 			// ViewSwipes and ViewHasGotAScale are filled in step, one flag per view, so an index

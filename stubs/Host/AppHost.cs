@@ -108,11 +108,23 @@ namespace DorreLin.Host
 
         static readonly PropertyInfo isPlatformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
 
+        /// <summary>
+        /// Marks the page and everything on it as having a platform view, as the renderers do,
+        /// and lays it out on the screen.
+        /// </summary>
         void Enable(Page page)
         {
-            isPlatformEnabled.SetValue(page, true);
+            EnableTree(page);
             page.Layout(new Rectangle(0, 0, DeviceInfo.ScreenSize.Width, DeviceInfo.ScreenSize.Height));
             ForceLayout(page);
+        }
+
+        static void EnableTree(Element element)
+        {
+            if (element is VisualElement visual && !visual.IsPlatformEnabled)
+                isPlatformEnabled.SetValue(visual, true);
+            foreach (Element child in Children(element))
+                EnableTree(child);
         }
 
         static void ForceLayout(Element element)
@@ -309,7 +321,7 @@ namespace DorreLin.Host
                     }
                 case "answer": return MainThread.Invoke(() => Answer(rest));
                 case "swipe": return MainThread.Invoke(() => Swipe(rest));
-                case "drag": return MainThread.Invoke(() => Drag(rest));
+                case "drag": return MainThread.Invoke(() => { Enable(Navigation.CurrentPage); return Drag(rest); });
                 case "release": return MainThread.Invoke(Release);
                 case "pantap": return MainThread.Invoke(() => PanoramaTap(rest, false));
                 case "pandoubletap": return MainThread.Invoke(() => PanoramaTap(rest, true));

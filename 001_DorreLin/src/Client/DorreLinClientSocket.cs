@@ -461,7 +461,7 @@ namespace DorreLin.Client
 						// GET SECTOR IMAGE
 						if (systemSettings.RefreshSectorImage)
 						{
-							sendBufferSectorImage[1] = (byte)systemSettings.Lines[0].SectorIndex;
+							sendBufferSectorImage[1] = (byte)systemSettings.Lines[SocketIndex].SectorIndex;
 							receivedInfo = clientSocketInterface.SendCmdToServer(Commands.ELVAZO_FDSSCL_CMDCODE_LINE_SECTIMAGE_IR, sendBufferSectorImage, ref ReceiveBuffer);
 							if (receivedInfo.success == false)
 								throw new Exception(receivedInfo.info);
