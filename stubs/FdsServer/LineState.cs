@@ -42,6 +42,7 @@ namespace FdsServer
         public byte LastPanoramaCompression;
         public byte LastSectorRequest = 255;
         public int ResetAlarmCount;
+        public int StatusRequests;
 
         readonly Stopwatch clock = Stopwatch.StartNew();
         double lastUpdate;

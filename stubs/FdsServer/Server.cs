@@ -301,6 +301,7 @@ namespace FdsServer
                     case 141:
                         return state.PanoramaInfo();
                     case 102:
+                        state.StatusRequests++;
                         byte systemAlarm = 0;
                         foreach (LineState other in Lines)
                             systemAlarm = Math.Max(systemAlarm, other == state ? state.LineAlarm : Volatile.Read(ref other.LineAlarm));

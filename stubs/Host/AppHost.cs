@@ -320,6 +320,7 @@ namespace DorreLin.Host
                         return MainThread.Invoke(() => parts.Length > 1 ? PickInPicker(parts[0].Trim(), parts[1].Trim()) : PickInSheet(rest));
                     }
                 case "answer": return MainThread.Invoke(() => Answer(rest));
+                case "toggle": return MainThread.Invoke(() => Toggle(rest));
                 case "swipe": return MainThread.Invoke(() => Swipe(rest));
                 case "drag": return MainThread.Invoke(() => { Enable(Navigation.CurrentPage); return Drag(rest); });
                 case "release": return MainThread.Invoke(Release);
@@ -390,7 +391,7 @@ namespace DorreLin.Host
             Element named = visible.FirstOrDefault(e => names.TryGetValue(e, out string name) && name == target);
             if (named != null)
                 return named;
-            return visible.FirstOrDefault(e => TextOf(e) == target)
+            return visible.FirstOrDefault(e => TextOf(e) == target || (e as Entry)?.Placeholder == target)
                 ?? visible.FirstOrDefault(e => TextOf(e)?.StartsWith(target, StringComparison.Ordinal) == true)
                 ?? visible.FirstOrDefault(e => TextOf(e)?.Contains(target) == true);
         }
@@ -472,6 +473,29 @@ namespace DorreLin.Host
                 return "no entry: " + target;
             ((IEntryController)entry).SendCompleted();
             return null;
+        }
+
+        /// <summary>
+        /// Flips the switch of a cell or the switch beside a label.
+        /// </summary>
+        string Toggle(string target)
+        {
+            Element element = Find(target);
+            if (element is SwitchCell switchCell)
+            {
+                switchCell.On = !switchCell.On;
+                return null;
+            }
+            foreach (Element holder in Ancestors(element ?? Navigation.CurrentPage))
+            {
+                Switch toggle = Visible(holder).OfType<Switch>().FirstOrDefault();
+                if (toggle != null)
+                {
+                    toggle.IsToggled = !toggle.IsToggled;
+                    return null;
+                }
+            }
+            return "no switch: " + target;
         }
 
         string PickInPicker(string target, string item)

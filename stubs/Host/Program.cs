@@ -14,6 +14,7 @@ namespace DorreLin.Host
   complete NAME|TEXT       press Done on an entry's keyboard
   pick PICKER = ITEM       choose in a picker;  pick ITEM  in an open action sheet
   answer BUTTON            answer the open alert
+  toggle TEXT              flip the switch of a setting
   swipe up|down|left|right swipe on the shown image view
   drag DIRECTION, release  drag on the live image (left, up, right-down ...), let go
   pantap X Y, pandoubletap X Y   tap the panorama at X,Y (0 to 1)
