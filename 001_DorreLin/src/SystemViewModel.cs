@@ -32,9 +32,19 @@ namespace DorreLin
         }
 
         private ErrorState _ConnectionState = ErrorState.OK;
+        /// <summary>
+        /// The app connection's state; the system also counts as lost when none of its connected
+        /// lines still gets data.
+        /// </summary>
         public ErrorState ConnectionState
         {
-            get { return _ConnectionState; }
+            get
+            {
+                LineViewModel[] lines = Lines.ToArray();
+                if (_ConnectionState == ErrorState.OK && (lines.Length == 0 || lines.Any(line => line.Connected && line.ConnectionState == ErrorState.OK)))
+                    return ErrorState.OK;
+                return ErrorState.Error;
+            }
             set { SetProperty(ref _ConnectionState, value, "ConnectionState"); }
         }
 
