@@ -46,6 +46,7 @@ namespace DorreLin.Host
             {
                 Device.PlatformServices = Platform;
                 Device.Info = DeviceInfo;
+                Ticker.SetDefault(Platform.CreateTicker());
                 if (!registered)
                 {
                     DependencyService.Register<ISystemResourcesProvider, HostSystemResources>();

@@ -120,11 +120,17 @@ namespace DorreLin.Host
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             Timer timer = null;
-            timer = new Timer(_ => mainThread.BeginInvoke(() =>
+            timer = new Timer(_ =>
             {
-                if (!callback())
+                // The timers of an app whose process has ended stop with it.
+                if (mainThread.HasQuit)
                     timer.Dispose();
-            }), null, interval, interval);
+                mainThread.BeginInvoke(() =>
+                {
+                    if (!callback())
+                        timer.Dispose();
+                });
+            }, null, interval, interval);
         }
     }
 
@@ -143,7 +149,12 @@ namespace DorreLin.Host
 
         protected override void EnableTimer()
         {
-            timer = new Timer(_ => mainThread.BeginInvoke(() => SendSignals()), null, 16, 16);
+            timer = new Timer(_ =>
+            {
+                if (mainThread.HasQuit)
+                    DisableTimer();
+                mainThread.BeginInvoke(() => SendSignals());
+            }, null, 16, 16);
         }
 
         protected override void DisableTimer()

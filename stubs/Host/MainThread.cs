@@ -26,6 +26,8 @@ namespace DorreLin.Host
 
         public bool IsCurrent => Thread.CurrentThread == thread;
 
+        public bool HasQuit => queue.IsAddingCompleted;
+
         void Run()
         {
             SetSynchronizationContext(this);

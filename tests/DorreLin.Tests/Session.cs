@@ -75,7 +75,7 @@ namespace DorreLin.Tests
             while (!shown(screen))
             {
                 if (clock.Elapsed.TotalSeconds > seconds)
-                    Assert.Fail("the screen did not show " + what + " in time:\n" + screen);
+                    Assert.Fail("the screen did not show " + what + " in time:\n" + screen + "\nlog:\n" + Host.Do("log"));
                 Thread.Sleep(50);
                 screen = Screen;
             }
