@@ -126,8 +126,9 @@ namespace DorreLin.Droid
         {
             base.OnNewIntent(intent);
 
-            // This reads the activity's Intent, not the intent parameter; without SetIntent it
-            // still holds the extras of the launch intent.
+            // The running activity is handed the tapped notification's intent; it becomes the
+            // activity's Intent, so its extras are read below.
+            Intent = intent;
             Bundle extras = this.Intent.Extras;
             if (extras != null)
             {

@@ -76,7 +76,7 @@ namespace DorreLin.Droid
 
                 Intent intent = new Intent(this, typeof(MainActivity));
                 intent.AddFlags(ActivityFlags.ClearTop);
-                intent.PutExtra("NotificationId", $"{rand}");
+                intent.PutExtra("PageName", $"{rand}");
 
                 PendingIntent pendingIntent = PendingIntent.GetActivity(this, rand, intent, PendingIntentFlags.Immutable);
 

@@ -4,6 +4,7 @@ using Android.Content;
 using Android.Preferences;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(DorreLin.Droid.StoreSettings))]
 namespace DorreLin.Droid
 {
     /// <summary>

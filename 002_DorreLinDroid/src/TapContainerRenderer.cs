@@ -6,8 +6,36 @@ using DorreLin.Droid;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(TapContainer), typeof(TapContainerRenderer))]
 namespace DorreLin.Droid
 {
+    /// <summary>
+    /// Turns the detector's single and double taps into events with their position in pixels.
+    /// </summary>
+    public class CustomGestureListener : GestureDetector.SimpleOnGestureListener
+    {
+        public event EventHandler OnTap;
+        public event EventHandler On2Tap;
+
+        // The detector only follows a gesture whose down event was taken.
+        public override bool OnDown(MotionEvent e)
+        {
+            return true;
+        }
+
+        public override bool OnSingleTapConfirmed(MotionEvent e)
+        {
+            OnTap?.Invoke(this, new TapEventArgs(e.GetX(), e.GetY()));
+            return true;
+        }
+
+        public override bool OnDoubleTap(MotionEvent e)
+        {
+            On2Tap?.Invoke(this, new TapEventArgs(e.GetX(), e.GetY()));
+            return true;
+        }
+    }
+
     public class TapContainerRenderer : ViewRenderer<TapContainer, TapContainerRenderer>
     {
         /// <summary>
