@@ -237,6 +237,16 @@ namespace DorreLin.Host
                     var marks = ((StackLayout)bar.Content).Children.Select(mark => ((BoxView)mark).Color == (Color)App.Resources["secondaryAccentColorLight"] ? "●" : "○");
                     text.AppendFormat("swipe bar: {0}", string.Concat(marks)).AppendLine();
                     return;
+                case LongPressContainer live:
+                    var liveInfo = ((CachedImage)live.FindByName("image")).ImageInformation;
+                    text.AppendFormat("image{0}: {1}", name, liveInfo == null ? "none" : liveInfo.OriginalWidth + "x" + liveInfo.OriginalHeight).AppendLine();
+                    var arrows = (Grid)live.FindByName("arrowGrid");
+                    if (arrows.IsVisible)
+                    {
+                        var lit = arrows.Children.OfType<BoxView>().Where(box => box.IsVisible).Select(box => Names(live)[box].Substring(4));
+                        text.AppendFormat("arrows: {0}", string.Join(" ", lit.DefaultIfEmpty("shown"))).AppendLine();
+                    }
+                    return;
                 case CachedImage image:
                     text.AppendFormat("image{0}: {1}", NearestName(image, names), image.ImageInformation == null ? "none" : image.ImageInformation.OriginalWidth + "x" + image.ImageInformation.OriginalHeight).AppendLine();
                     return;

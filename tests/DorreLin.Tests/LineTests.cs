@@ -143,6 +143,7 @@ namespace DorreLin.Tests
             ToManual(session);
             session.Do("drag right");
             Session.Eventually(() => session.Server.Lines[0].SNKCmd == 3, "pan right sent");
+            session.WaitFor("arrows: right");
             session.WaitFor(s => s.Contains("Swivel head: ") && !s.Contains("Swivel head: " + string.Format("{0:F1}°", 0.0)), "the head turned");
             session.Do("release");
             Session.Eventually(() => session.Server.Lines[0].SNKCmd == 0, "stop sent");
@@ -197,6 +198,16 @@ namespace DorreLin.Tests
             session.Do("answer Yes");
             session.WaitFor("status [alarmStatusLabel]: No alarm (ok)");
             Assert.Equal(1, session.Server.Lines[0].ResetAlarmCount);
+        }
+
+        [Fact]
+        public void AUserOfAnotherLevelCannotAcknowledge()
+        {
+            using Session session = OneLine("--lines", "1", "--alarm", "1", "--userlevel", "2");
+            session.WaitFor("status [alarmStatusLabel]: Main alarm (mainAlarm)");
+            session.Do("tap alarmStatusLabel");
+            session.Do("wait 0.5");
+            Assert.DoesNotContain("ALERT", session.Screen);
         }
     }
 }
