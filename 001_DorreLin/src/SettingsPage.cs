@@ -30,7 +30,8 @@ namespace DorreLin
             };
             pushCell.SetBinding(CustomSwitchCell.ValueProperty, new Binding("SubscribeToPushNotifications", BindingMode.TwoWay));
 
-            var loggingCell = new SwitchCell { Text = StringResources.DorreLin_Settings_InfoID, On = settings.DoDebugLogging };
+            // The string resources have no name for this switch.
+            var loggingCell = new SwitchCell { Text = "Debug logging", On = settings.DoDebugLogging };
             loggingCell.OnChanged += (sender, e) =>
             {
                 // Logging needs the platform's permission; a refusal leaves it off.
