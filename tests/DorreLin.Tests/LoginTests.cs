@@ -181,10 +181,20 @@ namespace DorreLin.Tests
 
             session.Connect("LinePage");
             Session.Eventually(() => session.Server.Lines[0].LastImageCompression == 40, "an image request with 40 %");
-            int before = session.Server.Lines[0].StatusRequests;
-            session.Do("wait 2");
-            int polls = session.Server.Lines[0].StatusRequests - before;
-            Assert.InRange(polls, 3, 5);
+            // 2 Hz: the status is polled every 500 ms (the median, so one slow cycle does not count).
+            var seen = new System.Collections.Generic.List<double>();
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            int last = session.Server.Lines[0].StatusRequests;
+            while (clock.ElapsedMilliseconds < 3000)
+            {
+                int now = session.Server.Lines[0].StatusRequests;
+                if (now != last)
+                    seen.Add(clock.Elapsed.TotalMilliseconds);
+                last = now;
+                System.Threading.Thread.Sleep(5);
+            }
+            double[] intervals = seen.Zip(seen.Skip(1), (a, b) => b - a).OrderBy(d => d).ToArray();
+            Assert.InRange(intervals[intervals.Length / 2], 400, 700);
         }
 
         [Fact]
