@@ -79,15 +79,25 @@ namespace DorreLin.Tests
             Assert.Equal("", session.Server.Registrations.Last().Token);
             session.Do("back");
             session.WaitFor("== LoginPage");
+            // Leaving closes the connections after the login page shows: a connect before that
+            // close has ended would be cancelled by it.
+            Session.Eventually(() => session.Host.App.AppData.SystemViewModel.Lines.Count == 0, "the connections closed");
 
             session.Do("tap settingsIcon");
+            session.WaitFor("== SettingsPage");
             session.Do("toggle Push notifications");
+            session.WaitFor("switch: on");
             session.Do("back");
+            session.WaitFor("== LoginPage");
             session.Connect("LinePage");
             Assert.Equal("host-token-1", session.Server.Registrations.Last().Token);
+            // The switch also asked for a send on the first cycle. The app clears its send flag
+            // once the server has answered a send: a new token before that is cleared with it.
+            Session.Eventually(() => !session.Host.App.AppData.SystemViewModel.SendToken, "the app done with the send");
 
             session.Do("token host-token-2");
             Session.Eventually(() => session.Server.Registrations.Last().Token == "host-token-2", "the new token sent");
+            Session.Eventually(() => !session.Host.App.AppData.SystemViewModel.SendToken, "the app done with the new token");
 
             // Turned off while connected, the server is told at once.
             session.Host.MainThread.Invoke(() => session.Host.App.AppData.NotificationViewModel.SubscribeToPushNotifications = false);
