@@ -103,7 +103,8 @@ namespace DorreLin.Tests
             session.Do("tap Disconnect");
             session.WaitFor("== LoginPage");
             Session.Eventually(() => !session.Host.App.GetIsClientRunning(), "polling stopped");
-            Assert.Empty(session.Host.App.AppData.SystemViewModel.Lines);
+            // The lines are cleared once every connection is closed, after polling has stopped.
+            Session.Eventually(() => session.Host.App.AppData.SystemViewModel.Lines.Count == 0, "the lines cleared");
 
             session.Restart();
             session.Do("wait 1");
