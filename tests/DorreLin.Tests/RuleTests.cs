@@ -15,28 +15,29 @@ namespace DorreLin.Tests
         [Fact]
         public async Task BackoffWaitsLongerEachTimeUpToItsMaximumThenGivesUpUntilReset()
         {
-            var backoff = new ExponentialBackoff(3, 40, 100, 10000);
+            var backoff = new ExponentialBackoff(9, 10, 1200, 60000);
             var clock = Stopwatch.StartNew();
-            await backoff.Delay();
-            await backoff.Delay();
-            await backoff.Delay();
-            // 40 + 80 + 100 (not 160): doubling, capped at the maximum.
-            Assert.InRange(clock.ElapsedMilliseconds, 210, 400);
+            for (int i = 0; i < 9; i++)
+                await backoff.Delay();
+            // 10, 20, ... 640, then 1200 twice (not 1280 and 2560): 3670 ms, doubling and capped
+            // at the maximum; without doubling 90 ms, without the cap 5110 ms.
+            Assert.InRange(clock.ElapsedMilliseconds, 3600, 4670);
             Assert.IsType<TimeoutException>(Record.Exception(() => { backoff.Delay(); }));
 
             backoff.Reset();
             clock.Restart();
             await backoff.Delay();
-            Assert.InRange(clock.ElapsedMilliseconds, 30, 75);
+            // The first delay again, 10 ms, not the maximum of 1200.
+            Assert.InRange(clock.ElapsedMilliseconds, 5, 1010);
         }
 
         [Fact]
         public async Task BackoffStartsAgainAfterAQuietSpell()
         {
-            var backoff = new ExponentialBackoff(1, 1, 1, 100);
+            var backoff = new ExponentialBackoff(1, 1, 1, 1000);
             await backoff.Delay();
             Assert.IsType<TimeoutException>(Record.Exception(() => { backoff.Delay(); }));
-            await Task.Delay(150);
+            await Task.Delay(1200);
             await backoff.Delay();
         }
 
