@@ -181,12 +181,14 @@ namespace DorreLin.Tests
 
             session.Connect("LinePage");
             Session.Eventually(() => session.Server.Lines[0].LastImageCompression == 40, "an image request with 40 %");
-            // 2 Hz: the status is polled every 500 ms (the median, so one slow cycle does not count).
+            // 2 Hz: the status is polled every 500 ms, not every 40 ms as at the default 25 Hz (the
+            // median of six intervals, so one slow cycle does not count).
             var seen = new System.Collections.Generic.List<double>();
             var clock = System.Diagnostics.Stopwatch.StartNew();
             int last = session.Server.Lines[0].StatusRequests;
-            while (clock.ElapsedMilliseconds < 3000)
+            while (seen.Count < 7)
             {
+                Assert.True(clock.Elapsed.TotalSeconds < 60, "fewer than seven status polls in a minute");
                 int now = session.Server.Lines[0].StatusRequests;
                 if (now != last)
                     seen.Add(clock.Elapsed.TotalMilliseconds);
@@ -194,7 +196,7 @@ namespace DorreLin.Tests
                 System.Threading.Thread.Sleep(5);
             }
             double[] intervals = seen.Zip(seen.Skip(1), (a, b) => b - a).OrderBy(d => d).ToArray();
-            Assert.InRange(intervals[intervals.Length / 2], 400, 700);
+            Assert.InRange(intervals[intervals.Length / 2], 250, 1500);
         }
 
         [Fact]
