@@ -178,6 +178,7 @@ namespace DorreLin.Tests
             Assert.Contains("picker (Frame rate): 2 Hz", settings);
             Assert.Contains("switch Debug logging: on", settings);
             session.Do("back");
+            session.WaitFor("== LoginPage");
 
             session.Connect("LinePage");
             Session.Eventually(() => session.Server.Lines[0].LastImageCompression == 40, "an image request with 40 %");
