@@ -79,9 +79,14 @@ namespace FdsServer
         public byte LastMapCompression;
         public byte LastMapNumber;
         public event Action<string> Log;
+        /// <summary>
+        /// The line connections the app holds open.
+        /// </summary>
+        public int LineConnections;
 
         readonly List<TcpListener> listeners = new List<TcpListener>();
         readonly List<TcpClient> clients = new List<TcpClient>();
+        readonly List<TcpClient> appClients = new List<TcpClient>();
         readonly ConcurrentDictionary<string, byte[]> images = new ConcurrentDictionary<string, byte[]>();
         readonly object sync = new object();
 
@@ -135,9 +140,24 @@ namespace FdsServer
                     client.Close();
                 listeners.Clear();
                 clients.Clear();
+                appClients.Clear();
                 Running = false;
             }
             Log?.Invoke("stopped");
+        }
+
+        /// <summary>
+        /// Closes the app port and its connections; the lines keep theirs.
+        /// </summary>
+        public void StopApp()
+        {
+            lock (sync)
+            {
+                listeners[0].Stop();
+                foreach (TcpClient client in appClients)
+                    client.Close();
+            }
+            Log?.Invoke("app port stopped");
         }
 
         void Listen(int port, int line)
@@ -164,7 +184,11 @@ namespace FdsServer
                 }
                 client.NoDelay = true;
                 lock (sync)
+                {
                     clients.Add(client);
+                    if (line < 0)
+                        appClients.Add(client);
+                }
                 new Thread(() => Serve(client, line)) { IsBackground = true }.Start();
             }
         }
@@ -172,6 +196,8 @@ namespace FdsServer
         void Serve(TcpClient client, int line)
         {
             var connection = new object();
+            if (line >= 0)
+                Interlocked.Increment(ref LineConnections);
             try
             {
                 using (client)
@@ -210,9 +236,15 @@ namespace FdsServer
             finally
             {
                 lock (sync)
+                {
                     clients.Remove(client);
+                    appClients.Remove(client);
+                }
                 if (line >= 0)
+                {
                     ReleaseManual(Lines[line], connection);
+                    Interlocked.Decrement(ref LineConnections);
+                }
             }
         }
 

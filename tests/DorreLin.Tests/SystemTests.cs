@@ -112,6 +112,20 @@ namespace DorreLin.Tests
         }
 
         [Fact]
+        public void DisconnectWhileTheServerIsLostClosesTheLinesToo()
+        {
+            using Session session = Overview();
+            Assert.Equal(3, session.Server.LineConnections);
+            session.Server.StopApp();
+            // The map is what the app asks the server's own port for.
+            session.Do("swipe up");
+            session.WaitFor("status [systemStatusLabel]: Connection error");
+            session.Do("tap Disconnect");
+            session.WaitFor("== LoginPage");
+            Session.Eventually(() => session.Server.LineConnections == 0, "the line connections closed");
+        }
+
+        [Fact]
         public void AfterAConnectionLossTheDataComesBackWithoutANewLogin()
         {
             using Session session = Overview();

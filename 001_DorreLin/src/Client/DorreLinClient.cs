@@ -584,9 +584,9 @@ namespace DorreLin.Client
                     info = ""
                 };
 
-                // Returns success without action when init never completed, so lines from a failed
-                // init stay open.
-                if (!InitCompleted)
+                // Returns success without action when no lines were ever set up. A lost server
+                // connection clears InitCompleted, but its lines are still open and are closed here.
+                if (clientSocketLines == null)
                 {
                     return readyflag;
                 }
