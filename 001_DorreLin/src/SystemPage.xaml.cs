@@ -69,8 +69,9 @@ namespace DorreLin
             imageMap.BasePage = this;
             BasePage.AddGestures(lineOverview, () => this, false);
 
-            // Polls every 500 ms and never stops, because the callback always returns true. Work
-            // is marshalled to the main thread because it touches views.
+            // Polls every 500 ms while this page is on the navigation stack; a page that was left
+            // stops its timer, so it is not kept alive. Work is marshalled to the main thread
+            // because it touches views.
             Device.StartTimer(new TimeSpan(0, 0, 0, 0, 500), () =>
             {
                 Device.BeginInvokeOnMainThread(() =>
@@ -88,7 +89,7 @@ namespace DorreLin
                     UpdateUIItems();
                 });
 
-                return true; // True = Repeat again, False = Stop the timer
+                return Navigation.NavigationStack.Contains(this); // True = Repeat again, False = Stop the timer
             });
         }
 

@@ -125,6 +125,26 @@ namespace DorreLin.Tests
             Session.Eventually(() => session.Server.LineConnections == 0, "the line connections closed");
         }
 
+        /// <summary>
+        /// The shown page, held only weakly once this returns.
+        /// </summary>
+        static System.WeakReference Shown(Session session) => new System.WeakReference(session.Host.CurrentPage);
+
+        [Fact]
+        public void AnOverviewThatWasLeftIsLetGo()
+        {
+            using Session session = Overview();
+            System.WeakReference left = Shown(session);
+            session.Do("tap Disconnect");
+            session.WaitFor("== LoginPage");
+            Session.Eventually(() =>
+            {
+                System.GC.Collect();
+                System.GC.WaitForPendingFinalizers();
+                return !left.IsAlive;
+            }, "the overview let go");
+        }
+
         [Fact]
         public void AfterAConnectionLossTheDataComesBackWithoutANewLogin()
         {
