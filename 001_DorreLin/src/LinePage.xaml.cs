@@ -540,7 +540,7 @@ namespace DorreLin {
 				}
 				SystemViewModel.CurrentLine = newLine;
 
-				if(!LineViewModel.LineConfig.bLineWithSNK)
+				if(!SystemViewModel.Lines [newLine].LineConfig.bLineWithSNK)
 				{
 					snkStatusLabel.IsVisible=false;
 				}else{

@@ -47,6 +47,7 @@ namespace DorreLin.Tests
         public void SwipesGoThroughLiveVisualPanoramaAndMapAndChangeLineAndMap()
         {
             using var session = new Session("--lines", "2", "--viscam", "1");
+            session.Server.Lines[1].WithSNK = false;
             session.FirstRun();
             session.Connect("SystemPage");
             session.Do("tap Line 1");
@@ -69,12 +70,15 @@ namespace DorreLin.Tests
             session.Do("swipe up");
             session.WaitFor("image [imageLive]: 320x240");
 
-            // Left and right change the line, wrapping.
+            // Left and right change the line, wrapping; the swivel head shows on the line that has one.
+            Assert.Contains("snkStatusLabel", session.Screen);
             session.Do("swipe left");
             session.WaitFor("image [imageLive]: 336x240");
             Assert.Contains("label: Line 2", session.Screen);
+            Assert.DoesNotContain("snkStatusLabel", session.Screen);
             session.Do("swipe left");
             session.WaitFor("image [imageLive]: 320x240");
+            Assert.Contains("snkStatusLabel", session.Screen);
 
             // A double tap hides the status column, the next one shows it.
             session.Do("doubletap imageLive");
