@@ -329,9 +329,8 @@ namespace DorreLin.Client
 			bSNKSelSpeed = data[index]; index++;      		//Schrittweise Drehzahl = (SnkSelSpeed1, SnkSelSpeed2, SnkSelSpeed3)
 			bAutoTemplate = data[index]; index++;     		//Autmatikbetrieb mit Einbandschablone
 			bTemplateNo = data[index]; index++;       		//Einbandschablone
-			// After this pad the schedule time is read at + 157, Tau at + 161, TU at + 165 and the
-			// active flag at + 169.
-			index++;					// for alignment only !!DO NOT REMOVE!!
+			// The index is at + 156, already on a 4-byte boundary, so no pad follows: the schedule
+			// time is read at + 156, Tau at + 160, TU at + 164 and the active flag at + 168.
 
 			// time of change AutomaticTemplate
 			dwTimeScheduleChanged = System.BitConverter.ToUInt32(data, index); index += 4;
@@ -341,7 +340,7 @@ namespace DorreLin.Client
 			fActTU = System.BitConverter.ToSingle(data, index); index += 4;
 			// activ flag
 			bBBactiv = data[index]; index++;
-			// The text runs from + 170 to + 199. A shorter data array makes BlockCopy throw
+			// The text runs from + 169 to + 198. A shorter data array makes BlockCopy throw
 			// ArgumentException.
 			System.Buffer.BlockCopy(data, index, szBBStatusStr, 0, 30);
 		}
