@@ -516,7 +516,9 @@ namespace DorreLin.Client
                     {
                         byte[] buffer;
                         bool isIOS = Device.RuntimePlatform == Device.iOS;
-                        var dataClient = new TDIAS_FDSSCL_CMDCODE_APP_DORRELIN_CLIENT(initSettings.AppName, initSettings.AppID, notificationSettings.Token, isIOS);
+                        // As at the register, an empty token while push is off.
+                        string userToken = notificationSettings.SubscribeToPushNotifications ? notificationSettings.Token : "";
+                        var dataClient = new TDIAS_FDSSCL_CMDCODE_APP_DORRELIN_CLIENT(initSettings.AppName, initSettings.AppID, userToken, isIOS);
                         dataClient.GetData(out buffer);
                         var tokenInfo = clientSocketInterfaceApp.SendCmdToServer(208u, buffer, ref ReceiveBuffer);
                         if (!tokenInfo.success)
