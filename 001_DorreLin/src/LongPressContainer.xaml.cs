@@ -69,9 +69,12 @@ namespace DorreLin
             // The grid must be visible before FadeTo so the fade can be seen. It is hidden again
             // only after it has faded to zero.
             arrowGrid.IsVisible = true;
-            await arrowGrid.FadeTo(0.5,(uint)delay2);
+            // A drag cancels the fades and sets the grid itself; the grid is then left as it set it.
+            if (await arrowGrid.FadeTo(0.5,(uint)delay2))
+                return;
             await Task.Delay(delay3);
-            await arrowGrid.FadeTo(0, (uint)delay4);
+            if (CurrentSNKCmd != SNKCmd.WAIOSNK_STOP || await arrowGrid.FadeTo(0, (uint)delay4))
+                return;
             arrowGrid.IsVisible = false;
         }
 
@@ -84,9 +87,12 @@ namespace DorreLin
             // This stops a running fade from ShowArrowGrid, so the fade cannot move the opacity
             // away from the fixed value set below.
             arrowGrid.CancelAnimations();
+            // A new direction first hides the box of the one before, through STOP.
+            if (cmd != SNKCmd.WAIOSNK_STOP)
+                ShowSNKCmd(SNKCmd.WAIOSNK_STOP);
             switch (cmd)
             {
-                // Only STOP hides the highlight boxes. The other cases only switch one box on.
+                // STOP hides the highlight boxes. The other cases switch their one box on.
                 case SNKCmd.WAIOSNK_STOP:
                     box_left_up.IsVisible = false;
                     box_up.IsVisible = false;
