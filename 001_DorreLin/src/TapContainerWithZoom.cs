@@ -65,6 +65,13 @@ namespace DorreLin
 			this.CurrentXOffset = this.Content.TranslationX;
 			this.CurrentYOffset = this.Content.TranslationY;
 			this.CurrentScale = 1;
+			// The zoom is over, so drags act as swipes again.
+			if (IsInUse) {
+				IsInUse = false;
+				if (OnFinished != null) {
+					OnFinished (this, null);
+				}
+			}
 
 			var image = (CachedImage)this.Content;
 			// The image is decoded at the container height, so its resolution follows the space it
