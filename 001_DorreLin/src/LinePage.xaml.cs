@@ -82,15 +82,17 @@ namespace DorreLin {
 		{
 			base.OnSizeAllocated(width, height);
 			// The layout is changed only when the orientation actually changed, not on every size
-			// pass.
+			// pass. A hidden status column stays collapsed; ShowStatus widens it again.
 			if (PortraitModeChanged) {
 				if(IsInPortraitMode)
 				{
 					grid.RowDefinitions.ElementAt (0).Height = new GridLength (0.15, GridUnitType.Star);
-					grid.ColumnDefinitions.ElementAt (0).Width = new GridLength (6, GridUnitType.Star);
+					if (statusStack.IsVisible)
+						grid.ColumnDefinitions.ElementAt (0).Width = new GridLength (6, GridUnitType.Star);
 				} else {
 					grid.RowDefinitions.ElementAt (0).Height = GridLength.Auto;
-					grid.ColumnDefinitions.ElementAt (0).Width = new GridLength (5, GridUnitType.Star);
+					if (statusStack.IsVisible)
+						grid.ColumnDefinitions.ElementAt (0).Width = new GridLength (5, GridUnitType.Star);
 				}
 			}
 		}

@@ -99,19 +99,21 @@ namespace DorreLin
 
             // Layout is only changed when the orientation flips, not on every size pass. Portrait
             // gives the status column a 6:19 share and the header 0.15 star; landscape restores
-            // Auto and 5:19.
+            // Auto and 5:19. A hidden status column stays collapsed; ShowStatus widens it again.
             if (PortraitModeChanged)
             {
                 if (IsInPortraitMode)
                 {
                     // change system header layout
                     grid.RowDefinitions.ElementAt(0).Height = new GridLength(0.15, GridUnitType.Star);
-                    grid.ColumnDefinitions.ElementAt(0).Width = new GridLength(6, GridUnitType.Star);
+                    if (statusStack.IsVisible)
+                        grid.ColumnDefinitions.ElementAt(0).Width = new GridLength(6, GridUnitType.Star);
                 }
                 else
                 {
                     grid.RowDefinitions.ElementAt(0).Height = GridLength.Auto;
-                    grid.ColumnDefinitions.ElementAt(0).Width = new GridLength(5, GridUnitType.Star);
+                    if (statusStack.IsVisible)
+                        grid.ColumnDefinitions.ElementAt(0).Width = new GridLength(5, GridUnitType.Star);
                 }
             }
         }
