@@ -19,7 +19,7 @@ namespace DorreLin.Droid
 
 		public bool IsServerReachable(string serverip)
 		{
-			Ping pingSender = new Ping();
+			using Ping pingSender = new Ping();
 
 			try
 			{
@@ -45,6 +45,8 @@ namespace DorreLin.Droid
 			{
 				IPEndPoint serverEndPoint = new IPEndPoint(IPAddress.Parse(serverip), port);
 
+				// A socket from an earlier call, failed or replaced, is closed first.
+				clientSocket?.Close();
 				// create socket on protocol Tcp 
 				clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 				// SET EXTERNAL PARAMETERS
@@ -114,8 +116,10 @@ namespace DorreLin.Droid
 					IPAddress serverCurrentIpAdress = serverHostEntry.AddressList[i];
 					IPEndPoint serverEndPoint = new IPEndPoint(serverCurrentIpAdress, port);
 
-					// create socket on protocol Tcp 
-					clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+					// A socket from an earlier call or address, failed or replaced, is closed first.
+					clientSocket?.Close();
+					// create socket on protocol Tcp, in the address's own family (IPv4 or IPv6)
+					clientSocket = new Socket(serverCurrentIpAdress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 					// SET EXTERNAL PARAMETERS
 					clientSocket.SendTimeout = 15000;
 					clientSocket.ReceiveTimeout = 5000;
@@ -148,7 +152,15 @@ namespace DorreLin.Droid
 						continue;  
 					}
 
-					clientSocket.EndConnect(ar);
+					try
+					{
+						clientSocket.EndConnect(ar);
+					}
+					catch (SocketException) when (i < serverHostEntry.AddressList.Length - 1)
+					{
+						// A refused earlier address moves on to the next one, as a timeout does.
+						continue;
+					}
 					// serverip is changed only when a connect attempt completes, and it is then
 					// set to the address that was used.
 					serverip = serverCurrentIpAdress.ToString();
@@ -233,9 +245,9 @@ namespace DorreLin.Droid
 
 				// receive the data from server
 				int timeouts = 0;
-				// Reads ask only for Available bytes, so Receive returns 0 at once instead of
-				// blocking for ReceiveTimeout. The first data must arrive within about 8 × 5 ms =
-				// 40 ms of polling.
+				// Reads ask only for Available bytes. With nothing there yet, this first zero-byte
+				// Receive still blocks until data arrives or the 5 s ReceiveTimeout throws; the loop
+				// then reads what came, in up to 8 polls of 5 ms.
 				rxlen = clientSocket.Receive(intBufDataReceive, 0, Math.Min(clientSocket.Available, intBufDataReceive.Length), 0);
 				while (rxlen == 0)
 				{
@@ -343,19 +355,21 @@ namespace DorreLin.Droid
 
 			try
 			{
-				// Shutdown is only done on a connected socket. An already disconnected socket
-				// still counts as closed successfully.
+				// Shutdown is only done on a connected socket. The socket is closed either way, and
+				// an already disconnected socket still counts as closed successfully.
 				if (clientSocket.Connected)
 				{
 					clientSocket.Shutdown(SocketShutdown.Both);
-					clientSocket.Close();
 				}
+				clientSocket.Close();
 
 				res.success = true;
 				return res;
 			}
 			catch (SocketException ex)
 			{
+				// A Shutdown that failed on a reset socket still leaves it to be closed.
+				clientSocket.Close();
 				res.success = false;
 				res.info = ex.Message;
 				if (ex.InnerException != null)
