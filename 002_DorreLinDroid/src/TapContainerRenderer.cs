@@ -62,17 +62,15 @@ namespace DorreLin.Droid
             {
                 GenericMotion -= HandleGenericMotion;
                 Touch -= HandleTouch;
-                // Each lambda here is a new delegate, so it does not match the one added below and
-                // these removals leave the tap handlers subscribed.
-                _listener.OnTap -= (object sender, EventArgs args) => { HandleOnTap(sender, (TapEventArgs)args); };
-                _listener.On2Tap -= (object sender, EventArgs args) => { HandleOnDoubleTap(sender, (TapEventArgs)args); };
+                _listener.OnTap -= HandleOnTap;
+                _listener.On2Tap -= HandleOnDoubleTap;
             }
             if (e.OldElement == null)
             {
                 GenericMotion += HandleGenericMotion;
                 Touch += HandleTouch;
-                _listener.OnTap += (object sender, EventArgs args) => { HandleOnTap(sender, (TapEventArgs)args); };
-                _listener.On2Tap += (object sender, EventArgs args) => { HandleOnDoubleTap(sender, (TapEventArgs)args); };
+                _listener.OnTap += HandleOnTap;
+                _listener.On2Tap += HandleOnDoubleTap;
             }
         }
 
@@ -86,14 +84,14 @@ namespace DorreLin.Droid
             _detector.OnTouchEvent(e.Event);
         }
 
-        void HandleOnTap(object sender, TapEventArgs e)
+        void HandleOnTap(object sender, EventArgs e)
         {
-            Element.OnTapEvent(e.X, e.Y);
+            Element.OnTapEvent(((TapEventArgs)e).X, ((TapEventArgs)e).Y);
         }
 
-        void HandleOnDoubleTap(object sender, TapEventArgs e)
+        void HandleOnDoubleTap(object sender, EventArgs e)
         {
-            Element.OnDoubleTapEvent(e.X, e.Y);
+            Element.OnDoubleTapEvent(((TapEventArgs)e).X, ((TapEventArgs)e).Y);
         }
 
         /// <summary>
