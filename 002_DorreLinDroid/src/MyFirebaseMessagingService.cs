@@ -117,6 +117,8 @@ namespace DorreLin.Droid
                     Android.Media.MediaPlayer player = Android.Media.MediaPlayer.Create(ApplicationContext, RingtoneManager.GetDefaultUri(RingtoneType.Notification));
                     if (player != null)
                     {
+                        // The player is released once the sound has played.
+                        player.Completion += (sender, e) => player.Release();
                         player.Start();
                     }
                 }
