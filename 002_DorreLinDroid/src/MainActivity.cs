@@ -139,6 +139,16 @@ namespace DorreLin.Droid
             }
         }
 
+        protected override void OnDestroy()
+        {
+            // The handlers hang on static events, so an activity that the system recreates removes
+            // its own.
+            AppDomain.CurrentDomain.UnhandledException -= CurrentDomainOnUnhandledException;
+            System.Threading.Tasks.TaskScheduler.UnobservedTaskException -= TaskSchedulerOnUnobservedTaskException;
+            Android.Runtime.AndroidEnvironment.UnhandledExceptionRaiser -= AndroidEnvironmentOnUnhandledException;
+            base.OnDestroy();
+        }
+
 
         private void AndroidEnvironmentOnUnhandledException(object sender, RaiseThrowableEventArgs e)
         {
